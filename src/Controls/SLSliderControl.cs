@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using System.Web;
-using Microsoft.SharePoint.Workflow;
 using System.Drawing;
 using Microsoft.SharePoint.WebControls;
 using System.Web.Security;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Xml;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.WebPartPages;
 using Dorririo.SharePoint.ImageSliderUP.Handler;
 using Dorririo.SharePoint.ImageSliderUP.Settings;
