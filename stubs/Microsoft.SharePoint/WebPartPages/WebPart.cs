@@ -14,6 +14,11 @@ namespace Microsoft.SharePoint.WebPartPages
 
         public bool UseDefaultStyles { get; set; }
 
+        /// <summary>
+        /// Mono's WebPart leaves Direction unimplemented, and a Panel reads it while rendering.
+        /// </summary>
+        public override ContentDirection Direction { get; set; }
+
         public WebPartMenu WebPartMenu
         {
             get
