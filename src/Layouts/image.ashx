@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Dorririo.SharePoint.ImageSliderUP.Handler.SLImage" %>
