@@ -10,6 +10,7 @@ using System.Web.UI.HtmlControls;
 using Dorririo.SharePoint.ImageSliderUP.Settings;
 using Dorririo.SharePoint.ImageSliderUP.Licensing;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.WebPartPages;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -100,6 +101,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         {
             public readonly SLSlider Slider = new SLSlider() { ID = "slider1" };
 
+            public new readonly HtmlForm Form = new HtmlForm();
+
             public SliderPage(SLSliderSettings settings)
             {
                 Slider.WebPartXmlSettings = SLSliderSettings.ToXmlString(settings);
@@ -108,10 +111,55 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
             protected override void OnInit(EventArgs e)
             {
                 Controls.Add(new HtmlHead());
-                HtmlForm form = new HtmlForm();
-                Controls.Add(form);
-                form.Controls.Add(Slider);
+                Controls.Add(Form);
+                Form.Controls.Add(Slider);
                 base.OnInit(e);
+            }
+        }
+
+        /// <summary>
+        /// The slider page in edit mode: its tool pane holds the parts that SLSlider.GetToolParts
+        /// returns, and on Apply or OK the host applies them before the web part's PreRender.
+        /// </summary>
+        public class ToolPanePage : SliderPage
+        {
+            public ToolPart[] ToolParts;
+
+            public ToolPanePage(SLSliderSettings settings)
+                : base(settings)
+            {
+            }
+
+            protected override void OnInit(EventArgs e)
+            {
+                base.OnInit(e);
+                SPWebPartManager manager = new SPWebPartManager() { SelectedWebPart = Slider };
+                Form.Controls.AddAt(0, manager);
+                ToolParts = Slider.GetToolParts();
+                for (int i = 0; i < ToolParts.Length; i++)
+                {
+                    ToolParts[i].ID = "ToolPart" + i;
+                    Form.Controls.Add(ToolParts[i]);
+                }
+            }
+
+            protected override void OnLoad(EventArgs e)
+            {
+                base.OnLoad(e);
+                // SharePoint builds the web parts' controls before the tool pane applies its changes.
+                Slider.FindControl("slider");
+            }
+
+            protected override void OnLoadComplete(EventArgs e)
+            {
+                base.OnLoadComplete(e);
+                if (IsPostBack)
+                {
+                    foreach (ToolPart part in ToolParts)
+                    {
+                        part.ApplyChanges();
+                    }
+                }
             }
         }
 
