@@ -53,12 +53,12 @@ namespace Dorririo.SharePoint.ImageSliderUP.stsadm
                         ArrayList keys = null;
                         try
                         {
-                            keys = (ArrayList)service.Properties[SLSlider.licenseKeyProp];
+                            keys = (ArrayList)service.Properties[SLLicensing.licenseKeyProp];
                         }
                         catch { }
                         if (keys == null) keys = new ArrayList();
                         if (!keys.Contains(key)) keys.Add(key);
-                        service.Properties[SLSlider.licenseKeyProp] = keys;
+                        service.Properties[SLLicensing.licenseKeyProp] = keys;
                     }
                     else throw new ApplicationException(SLStrings.InvalidLicenseKey);
                 }
