@@ -128,7 +128,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Controls
                 {
                     string captionFontStyle = string.Format(@"
 <style type=""text/css"">
-.nivo-caption p, .nivo-caption a.nivocaption {{ color: {0}; }}
+.nivo-caption, .nivo-caption p, .nivo-caption a.nivocaption {{ color: {0}; }}
 </style>
 ", settings.CaptionFontColor);
                     writer.Write(captionFontStyle);

@@ -23,7 +23,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
             Assert.Contains("$('#slider').nivoSlider({", html);
             Assert.Contains("/_layouts/Dorririo/ImageSliderUP/scripts/jquery.nivo.slider.pack.js", html);
             Assert.Contains("#wrapper .nivoSlider { width: 300px; height: 150px; }", html);
-            Assert.Contains("color: #FF0000;", html);
+            Assert.Contains(".nivo-caption, .nivo-caption p, .nivo-caption a.nivocaption { color: #FF0000; }", html);
             MatchCollection images = Regex.Matches(html, "<img src=\"/_layouts/dorririo/imagesliderup/image.ashx\\?src=([^&]*)&[^\"]*\" title=\"#(Caption\\d+)\"/>");
             Assert.Equal(2, images.Count);
             Assert.Equal(Uri.EscapeDataString(TestSite.ServerUrl + "/Pictures/Zebra.png").ToLowerInvariant(), images[0].Groups[1].Value.ToLowerInvariant());
