@@ -72,6 +72,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>ImageSliderUP example</title>
 </head>
 <body>
