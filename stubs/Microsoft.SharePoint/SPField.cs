@@ -111,15 +111,11 @@ namespace Microsoft.SharePoint
         public SPUser User { get; private set; }
     }
 
+    /// <summary>
+    /// No field of the stand-in's libraries holds a URL value.
+    /// </summary>
     public class SPFieldUrlValue
     {
-        public SPFieldUrlValue(string fieldValue)
-        {
-            string[] parts = (fieldValue ?? "").Split(new string[] { ", " }, 2, StringSplitOptions.None);
-            Url = parts[0];
-            Description = parts.Length > 1 ? parts[1] : "";
-        }
-
         public string Url { get; private set; }
 
         public string Description { get; private set; }

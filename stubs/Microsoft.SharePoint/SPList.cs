@@ -178,11 +178,6 @@ namespace Microsoft.SharePoint
             this.items = items;
         }
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();

@@ -11,6 +11,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         [Fact]
         public void RegisterRefusesAKeyAndStoresNothingThatTheLicenceCheckReads()
         {
+            // The farm's property bag lives in the test site's folder.
             Assert.NotNull(TestSite.Folder);
             StringDictionary keyValues = new StringDictionary();
             keyValues["key"] = "ANY-KEY";
