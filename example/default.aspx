@@ -58,6 +58,12 @@
         }
     }
 
+    // No indentation: Mono writes it into a multi-line box's text, and the browser posts it back.
+    protected override HtmlTextWriter CreateHtmlTextWriter(TextWriter tw)
+    {
+        return new HtmlTextWriter(tw, "");
+    }
+
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);

@@ -166,10 +166,10 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             cbLinkImageToItem = new CheckBox() { Text = SLStrings.SettingsLinkImageToItemLabel };
             CreatePropPanel(table, cbLinkImageToItem, "", false, false);
             
-            rbUseImageItemUrl = new RadioButton() { Text = SLStrings.UseImageItemUrl, GroupName = "ImageItemUrlSource" };
+            rbUseImageItemUrl = new RadioButton() { ID = "DorririoUseImageItemUrl", Text = SLStrings.UseImageItemUrl, GroupName = "ImageItemUrlSource" };
             CreatePropPanel(table, rbUseImageItemUrl, "", false, false);
 
-            rbUseImageCustomUrl = new RadioButton() { Text = SLStrings.UseImageCustomUrl, GroupName = "ImageItemUrlSource" };
+            rbUseImageCustomUrl = new RadioButton() { ID = "DorririoUseImageCustomUrl", Text = SLStrings.UseImageCustomUrl, GroupName = "ImageItemUrlSource" };
             CreatePropPanel(table, rbUseImageCustomUrl, "", false, false);
 
             tbImageCustomUrlTemaplate = new TextBox() { TextMode = TextBoxMode.MultiLine, Rows = 10, Width = templateInputWidth };

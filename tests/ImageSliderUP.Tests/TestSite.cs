@@ -55,7 +55,6 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         {
             MemoryStream output = new MemoryStream();
             HttpContext context = Request("default.aspx", query, form, output);
-            page.EnableEventValidation = false;
             ((IHttpHandler)page).ProcessRequest(context);
             context.Response.Flush();
             return Encoding.UTF8.GetString(output.ToArray());

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using Dorririo.SharePoint.ImageSliderUP.Settings;
@@ -9,20 +11,61 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
 {
     public class ToolPaneTests
     {
+        /// <summary>
+        /// The fields that a browser posts for the rendered form: a radio button only when checked,
+        /// a check box's "on", a select's selected option.
+        /// </summary>
+        private static Dictionary<string, string> FormFields(string html)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(html, "<input ([^>]*)>"))
+            {
+                string attributes = input.Groups[1].Value;
+                string type = Regex.Match(attributes, "type=\"([^\"]*)\"").Groups[1].Value;
+                if ((type != "radio" && type != "checkbox") || attributes.Contains("checked=\"checked\""))
+                {
+                    Match value = Regex.Match(attributes, "value=\"([^\"]*)\"");
+                    fields[Regex.Match(attributes, "name=\"([^\"]*)\"").Groups[1].Value] = value.Success ? HttpUtility.HtmlDecode(value.Groups[1].Value) : "on";
+                }
+            }
+            foreach (Match textArea in Regex.Matches(html, "<textarea name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            {
+                fields[textArea.Groups[1].Value] = HttpUtility.HtmlDecode(textArea.Groups[2].Value);
+            }
+            foreach (Match select in Regex.Matches(html, "<select name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                fields[select.Groups[1].Value] = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"").Groups[1].Value;
+            }
+            return fields;
+        }
+
+        private static string Post(Dictionary<string, string> fields, string button)
+        {
+            fields["MSOTlPn_Button"] = button;
+            return string.Join("&", fields.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
+        }
+
         [Fact]
-        public void ApplyStoresThePostedSettingsAndRendersTheSliderWithThemInTheSameResponse()
+        public void ApplyStoresThePostedSettingsAndRendersTheSliderWithThemInTheSameResponseAndItsFormPostsBack()
         {
             TestSite.WritePicture("Applied/One.png", 20, 10);
             string edit = TestSite.Render(new TestSite.ToolPanePage(new SLSliderSettings()));
-            string listUrlField = Regex.Match(edit, "name=\"ListUrlFieldName\" value=\"([^\"]+)\"").Groups[1].Value;
-            string effectField = Regex.Match(edit, "Effect</span>.*?<select name=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value;
-            string showCaptionField = Regex.Match(edit, "name=\"([^\"]+)\"[^>]*/><label[^>]*>Show caption").Groups[1].Value;
-            string form = string.Format("__EVENTTARGET=&ListUrlFieldName={0}&{0}={1}&ToolPart0%24DorririoWidth=400&ToolPart0%24DorririoHeight=200&{2}=fade&{3}=on&MSOTlPn_Button=apply&MSOTlPn_SelectedWpId=slider1",
-                HttpUtility.UrlEncode(listUrlField), HttpUtility.UrlEncode(TestSite.ServerUrl + "/Applied"), HttpUtility.UrlEncode(effectField), HttpUtility.UrlEncode(showCaptionField));
+            Dictionary<string, string> form = FormFields(edit);
+            form[form["ListUrlFieldName"]] = TestSite.ServerUrl + "/Applied";
+            form["ToolPart0$DorririoWidth"] = "400";
+            form["ToolPart0$DorririoHeight"] = "200";
+            form[Regex.Match(edit, "Effect</span>.*?<select name=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value] = "fade";
+            form[Regex.Match(edit, "name=\"([^\"]+)\"[^>]*/><label[^>]*>Show caption").Groups[1].Value] = "on";
+            const string customUrlRadio = "<input [^>]*name=\"([^\"]+)\" value=\"([^\"]+)\"( checked=\"checked\")? /><label[^>]*>Use the custom URL";
+            Match customUrl = Regex.Match(edit, customUrlRadio);
+            form[customUrl.Groups[1].Value] = customUrl.Groups[2].Value;
             TestSite.ToolPanePage page = new TestSite.ToolPanePage(new SLSliderSettings());
 
-            string applied = TestSite.Render(page, "", form);
+            string applied = TestSite.Render(page, "", Post(form, "apply"));
             SLSlider reloaded = new SLSlider() { WebPartXmlSettings = page.Slider.WebPartXmlSettings };
+            TestSite.ToolPanePage second = new TestSite.ToolPanePage(reloaded.SliderSettings);
+            string appliedAgain = TestSite.Render(second, "", Post(FormFields(applied), "apply"));
+            SLSlider reloadedAgain = new SLSlider() { WebPartXmlSettings = second.Slider.WebPartXmlSettings };
 
             Assert.Contains("#wrapper .nivoSlider { width: 400px; height: 200px; }", applied);
             Assert.Contains("effect: 'fade'", applied);
@@ -33,6 +76,11 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
             Assert.Equal(200, reloaded.SliderSettings.ImageParameters.height);
             Assert.Equal(SLSliderEffects.fade, reloaded.SliderSettings.Effect);
             Assert.True(reloaded.SliderSettings.ShowCaption);
+            Assert.Equal(SLImageUrlSource.ImageCustomUrl, reloaded.SliderSettings.ImageUrlSource);
+            Assert.True(Regex.Match(applied, customUrlRadio).Groups[3].Success);
+            Assert.Contains("One.png&w=400&h=200", appliedAgain);
+            Assert.True(Regex.Match(appliedAgain, customUrlRadio).Groups[3].Success);
+            Assert.Equal(SLImageUrlSource.ImageCustomUrl, reloadedAgain.SliderSettings.ImageUrlSource);
         }
 
         [Fact]
