@@ -80,6 +80,8 @@
 <head runat="server">
     <meta charset="utf-8" />
     <title>ImageSliderUP example</title>
+    <!-- The web part menu's items call showModalDialog, which only Internet Explorer has. -->
+    <script>if (!window.showModalDialog) window.showModalDialog = function (url) { window.open(url); };</script>
 </head>
 <body>
     <form id="form1" runat="server">
