@@ -172,7 +172,15 @@ namespace Dorririo.SharePoint.ImageSliderUP
 
                 if (designMode)
                 {
-                    CreateSlider();
+                    // As in CreateChildControls, no list URL shows the configuration message.
+                    if (string.IsNullOrEmpty(SliderSettings.PicturesListUrl))
+                    {
+                        Controls.Add(new LiteralControl(Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.ConfigMessage.Replace("%controlId%", ID)));
+                    }
+                    else
+                    {
+                        CreateSlider();
+                    }
                 }
                 else
                 {
@@ -225,8 +233,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
         private void HandleException(Exception ex, HtmlTextWriter writer)
         {
             error = true;
-            // The message is HTML-encoded here but not in the other overload, which adds it as a
-            // raw literal.
+            // The message is HTML-encoded here as in the other overload.
             writer.Write(String.Format("{0}", HttpUtility.HtmlEncode(ex.Message)));
         }
 
@@ -326,7 +333,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
         {
             error = true;
             this.Controls.Clear();
-            Controls.Add(new LiteralControl(ex.Message));
+            Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(ex.Message)));
         }
     }
 }

@@ -77,9 +77,11 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         {
             string unconfigured = TestSite.Render(new TestSite.SliderPage(new SLSliderSettings()));
             string missing = TestSite.Render(new TestSite.SliderPage(TestSite.Settings(TestSite.ServerUrl + "/Nothing")));
+            string notAUrl = TestSite.Render(new TestSite.SliderPage(TestSite.Settings("<b>Pictures</b>")));
 
             Assert.Contains("<div id=\"slider1_ConfigMessage\">The Image Rotator is installed, but it is currently unconfigured", unconfigured);
             Assert.Contains("The library specified on web part is not recognized", missing);
+            Assert.Contains("Invalid URL: &lt;b&gt;Pictures&lt;/b&gt;", notAUrl);
             Assert.DoesNotContain("nivoSlider", unconfigured + missing);
         }
 
