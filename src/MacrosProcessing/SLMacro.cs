@@ -24,8 +24,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
             {
                 return false;
             }
-            // Two macros count as equal when their lower-cased values have the same hash code.
-            return (obj as SLMacro).GetHashCode() == GetHashCode();
+            // Two macros count as equal when their lower-cased values are the same.
+            return (obj as SLMacro).value.ToLower() == value.ToLower();
         }
 
         public override string ToString()

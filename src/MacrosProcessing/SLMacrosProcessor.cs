@@ -15,7 +15,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
         private Dictionary<string, SLMacro> macros = new Dictionary<string, SLMacro>();
 
         private static Regex extractMacrosRegex
-            = new Regex(@"[\[{]%\s*(?<value>[^%\.]*)(\.(?<conv>[^%]*))?%[\]}]",
+            = new Regex(@"[\[{]%\s*(?<value>[^%\.]*?)\s*(\.(?<conv>[^%]*?)\s*)?%[\]}]",
                          RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         public void ExtractMacros(string template)

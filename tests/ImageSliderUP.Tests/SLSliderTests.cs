@@ -67,9 +67,12 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
             settings.ImageUrlSource = SLImageUrlSource.ImageCustomUrl;
             settings.ImageCustomUrlTemplate = "/details.aspx?name=[%Name%]";
             string customLinks = RenderAlbums(settings);
+            settings.ImageCustomUrlTemplate = "/details.aspx?name=[% Name %]&by=[%Author.name %]";
+            string spacedLinks = RenderAlbums(settings);
 
             Assert.Matches("<a href=\"/Albums/Forms/DispForm.aspx\\?ID=\\d+&RootFolder=\"><img src=\"[^\"]*Top.png", itemLinks);
             Assert.Contains("<a href=\"/details.aspx?name=Top.png\"><img src=", customLinks);
+            Assert.Contains(string.Format("<a href=\"/details.aspx?name=Top.png&by={0}\"><img src=", Environment.UserName), spacedLinks);
         }
 
         [Fact]
