@@ -12,6 +12,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
             Graphics dummyGraph = Graphics.FromImage(size);
 
             SizeF strSize = dummyGraph.MeasureString(message, font, 350);
+            dummyGraph.Dispose();
+            size.Dispose();
 
             Bitmap image = new Bitmap((int)strSize.Width + 2, (int)strSize.Height + 2);
 
@@ -20,6 +22,9 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
             SolidBrush tx = new SolidBrush(Color.Black);
             g.FillRectangle(bk, 0, 0, strSize.Width + 2, strSize.Height + 2);
             g.DrawString(message, SystemFonts.DefaultFont, tx, RectangleF.FromLTRB(0, 0, strSize.Width, strSize.Height));
+            g.Dispose();
+            bk.Dispose();
+            tx.Dispose();
 
             return image;
         }

@@ -42,15 +42,20 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
                     }
                 }
 
-                if (TryRestoreFromCache(context)) return;
+                if (TryRestoreFromCache(context))
+                {
+                    src.Dispose();
+                    return;
+                }
 
-                Bitmap image = new Bitmap(pars.widht, pars.height);
-
+                using (src)
+                using (Bitmap image = new Bitmap(pars.widht, pars.height))
                 using (Graphics g = Graphics.FromImage(image))
                 {
                     // Fill background
                     Brush bkBrush = new SolidBrush(pars.backgroundColor);
                     g.FillRectangle(bkBrush, 0, 0, pars.widht, pars.height);
+                    bkBrush.Dispose();
 
                     switch (pars.resizeMode)
                     {
@@ -268,12 +273,16 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
             Stream str = GetFromCache(context);
             if (str != null)
             {
-                str.Seek(0, SeekOrigin.Begin);
-                byte[] b = new byte[4096];
-                int read = 0;
-                while ((read = str.Read(b, 0, b.Length)) > 0)
+                // Requests for the same URL share the cached stream and its position.
+                lock (str)
                 {
-                    context.Response.OutputStream.Write(b, 0, read);
+                    str.Seek(0, SeekOrigin.Begin);
+                    byte[] b = new byte[4096];
+                    int read = 0;
+                    while ((read = str.Read(b, 0, b.Length)) > 0)
+                    {
+                        context.Response.OutputStream.Write(b, 0, read);
+                    }
                 }
                 done = true;
             }
@@ -312,7 +321,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
                 if (HttpContext.Current != null
                     && HttpContext.Current.Request != null)
                 {
-                    debug = !string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["debug"]);
+                    // The details are shown only where the site shows error details to this client.
+                    debug = !HttpContext.Current.IsCustomErrorEnabled && !string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["debug"]);
                 }
             }
             catch
@@ -320,6 +330,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
             }
             Image src = SLErrorImage.Generate(debug ? ex.ToString() : ex.Message);
             src.Save(context.Response.OutputStream, ImageFormat.Gif);
+            src.Dispose();
         }
 
         private Stream GetFromCache(HttpContext context)

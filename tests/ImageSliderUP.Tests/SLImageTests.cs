@@ -9,14 +9,19 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
 {
     public class SLImageTests
     {
-        private static Bitmap Request(string query, out string contentType)
+        private static byte[] Serve(string query, out string contentType)
         {
             MemoryStream output = new MemoryStream();
             HttpContext context = TestSite.Request("_layouts/dorririo/imagesliderup/image.ashx", query, null, output);
             new SLImage().ProcessRequest(context);
             context.Response.Flush();
             contentType = context.Response.ContentType;
-            return new Bitmap(new MemoryStream(output.ToArray()));
+            return output.ToArray();
+        }
+
+        private static Bitmap Request(string query, out string contentType)
+        {
+            return new Bitmap(new MemoryStream(Serve(query, out contentType)));
         }
 
         [Fact]
@@ -37,15 +42,33 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         }
 
         [Fact]
-        public void ImageHandlerAnswersAMissingPictureWithAnErrorGif()
+        public void ImageHandlerServesACachedPictureWholeToConcurrentRequests()
+        {
+            TestSite.WritePicture("Resized/Tall.png", 100, 400);
+            string contentType;
+            string query = "src=" + HttpUtility.UrlEncode(TestSite.ServerUrl + "/Resized/Tall.png") + "&w=1500&h=1500";
+            byte[] first = Serve(query, out contentType);
+            byte[][] served = new byte[500][];
+
+            System.Threading.Tasks.Parallel.For(0, served.Length, i => served[i] = Serve(query, out contentType));
+
+            Assert.All(served, bytes => Assert.Equal(first, bytes));
+        }
+
+        [Fact]
+        public void ImageHandlerAnswersAMissingPictureWithAnErrorGifThatADebugQueryDoesNotWiden()
         {
             string contentType;
+            string query = "src=" + HttpUtility.UrlEncode(TestSite.ServerUrl + "/Resized/None.png") + "&w=100&h=50";
 
-            using (Bitmap image = Request("src=" + HttpUtility.UrlEncode(TestSite.ServerUrl + "/Resized/None.png") + "&w=100&h=50", out contentType))
+            using (Bitmap image = Request(query, out contentType))
+            using (Bitmap debug = Request(query + "&debug=true", out contentType))
             {
                 Assert.Equal("image/gif", contentType);
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Gif.Guid, image.RawFormat.Guid);
                 Assert.True(image.Width > 100);
+                // The test site's client is remote, and the site shows error details to local clients only.
+                Assert.Equal(image.Size, debug.Size);
             }
         }
     }

@@ -207,6 +207,11 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
                 return body != null;
             }
 
+            public override string GetRemoteAddress()
+            {
+                return "192.0.2.1";
+            }
+
             public override string GetServerName()
             {
                 return "127.0.0.1";
