@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI;
 using Dorririo.SharePoint.ImageSliderUP.Settings;
@@ -232,10 +233,10 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             tbControlLinksCssClass.Text = settings.ControlButtonsLinkClassName;
 
             cbShowCaption.Checked = settings.ShowCaption;
-            // SelectedValue must match one of the transparencyOptions values ("0" to "0.9"). A
-            // stored opacity that formats differently, such as "0.50", or that falls outside that
-            // set, makes the assignment throw.
-            ddlCaptionOpacity.SelectedValue = String.Format("{0}", settings.CaptionOpacity);
+            // SelectedValue must match one of the transparencyOptions values ("0" to "0.9"), so
+            // the opacity is written with '.' and without trailing zeros: 0.50 gives "0.5". A
+            // stored opacity outside that set makes the assignment throw.
+            ddlCaptionOpacity.SelectedValue = String.Format(CultureInfo.InvariantCulture, "{0:G29}", settings.CaptionOpacity);
             tbCaptionFontColor.Text = settings.CaptionFontColor;
 
             cbLinkImageToItem.Checked = settings.LinkImageToItem;
@@ -262,6 +263,14 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
         {
             base.ApplyChanges();
 
+            // Int32.Parse throws on empty, non-numeric or out-of-range text, such as a blank width
+            // box or "12px". The numbers are read before any setting is written, so a failure
+            // leaves the shared object as it was.
+            int width = Int32.Parse(tbWidth.Text);
+            int height = Int32.Parse(tbHeight.Text);
+            int animationSpeed = Int32.Parse(tbAnimSpeed.Text);
+            int pauseTime = Int32.Parse(tbPauseTime.Text);
+
             // No copy is made: newSettings is the same object that was passed to the constructor,
             // so every assignment below changes the caller's settings directly.
             SLSliderSettings newSettings = settings;
@@ -269,14 +278,11 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             newSettings.IncludeRule = (SLIncludeRule)Enum.Parse(typeof(SLIncludeRule), rbIncludeRule.SelectedValue);
             newSettings.CaptionTemplate = tbCaptionTemplate.Text;
             
-            // Int32.Parse throws on empty, non-numeric or out-of-range text, such as a blank width
-            // box or "12px". In that case no setting after the failing line is written, but the
-            // lines before it have already changed the shared object.
-            newSettings.Width = Int32.Parse(tbWidth.Text);
-            newSettings.Height = Int32.Parse(tbHeight.Text);
+            newSettings.Width = width;
+            newSettings.Height = height;
             newSettings.Effect = (SLSliderEffects)Enum.Parse(typeof(SLSliderEffects), ddlEffect.SelectedValue);
-            newSettings.AnimationSpeed = Int32.Parse(tbAnimSpeed.Text);
-            newSettings.PauseTime = Int32.Parse(tbPauseTime.Text);
+            newSettings.AnimationSpeed = animationSpeed;
+            newSettings.PauseTime = pauseTime;
             newSettings.ShowNavButtons = cbShowNextPrev.Checked;
             newSettings.ShowNavOnHover = cbShowNavigationOnHover.Checked;
             newSettings.EnableKeyboardNav = cbEnableKeyboardNavigation.Checked;
@@ -287,9 +293,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
 
             newSettings.ControlButtonLocation = (SLLocation)Enum.Parse(typeof(SLLocation), ddlControlButtonsLocation.SelectedValue);
             newSettings.ShowCaption = cbShowCaption.Checked;
-            // Convert.ToDecimal uses the current culture. A value such as "0.5" is read correctly
-            // only where '.' is the decimal separator.
-            newSettings.CaptionOpacity = Convert.ToDecimal(ddlCaptionOpacity.SelectedValue);
+            // The option values use '.' as the decimal separator, whatever the current culture.
+            newSettings.CaptionOpacity = Convert.ToDecimal(ddlCaptionOpacity.SelectedValue, CultureInfo.InvariantCulture);
             newSettings.CaptionFontColor =tbCaptionFontColor.Text;
             newSettings.LinkImageToItem = cbLinkImageToItem.Checked;
             // If neither radio button is checked, ImageCustomUrl is chosen.
@@ -333,9 +338,10 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             if (control is TextBox)
             {
                 TextBox box = control as TextBox;
-                // This overwrites any width set before the call. For example, the 90% width given
-                // to the multi-line template boxes ends up as 350px.
-                box.Width = new Unit(350);
+                // A width set before the call, such as the 90% of the multi-line template boxes,
+                // is kept; other boxes get 350px.
+                if (box.Width.IsEmpty)
+                    box.Width = new Unit(350);
 
                 if (!String.IsNullOrEmpty(box.CssClass))
                     box.CssClass = "UserInput " + box.CssClass;

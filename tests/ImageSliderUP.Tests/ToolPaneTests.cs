@@ -84,6 +84,41 @@ namespace Dorririo.SharePoint.ImageSliderUP.Tests
         }
 
         [Fact]
+        public void CaptionOpacityIsShownAndStoredWithADotUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string edit = TestSite.Render(new TestSite.ToolPanePage(new SLSliderSettings() { CaptionOpacity = 0.50m }));
+                Dictionary<string, string> form = FormFields(edit);
+                form[Regex.Match(edit, "<select name=\"([^\"]+)\"[^>]*>\\s*<option[^>]*value=\"0\">0%").Groups[1].Value] = "0.3";
+                TestSite.ToolPanePage page = new TestSite.ToolPanePage(new SLSliderSettings());
+                TestSite.Render(page, "", Post(form, "apply"));
+
+                Assert.Contains("<option selected=\"selected\" value=\"0.5\">50%</option>", edit);
+                Assert.Equal(0.3m, page.Slider.SliderSettings.CaptionOpacity);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ABlankWidthFailsApplyAndChangesNoSetting()
+        {
+            string edit = TestSite.Render(new TestSite.ToolPanePage(new SLSliderSettings()));
+            Dictionary<string, string> form = FormFields(edit);
+            form[form["ListUrlFieldName"]] = TestSite.ServerUrl + "/Applied";
+            form["ToolPart0$DorririoWidth"] = "";
+            TestSite.ToolPanePage page = new TestSite.ToolPanePage(new SLSliderSettings());
+
+            Assert.ThrowsAny<System.Exception>(() => TestSite.Render(page, "", Post(form, "apply")));
+            Assert.True(string.IsNullOrEmpty(page.Slider.SliderSettings.PicturesListUrl));
+        }
+
+        [Fact]
         public void UnlicensedToolPaneShowsTheTrialDaysLeftAndTheRegistrationPart()
         {
             TestSite.StoreTrialStart(System.DateTime.Now.AddDays(-10));
