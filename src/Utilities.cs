@@ -25,15 +25,15 @@ namespace Dorririo.SharePoint.ImageSliderUP
                 throw new ArgumentException("item is not Enum", "item");
             }
 
-            // Falls back to the raw enum name when the lookup throws, e.g.
-            // SLLocation.TopLeftInside stays "TopLeftInside".
+            // Falls back to the raw enum name when the lookup throws or finds no entry, e.g.
+            // SLResizeMode.Zoom stays "Zoom".
             string result = item.ToString();
             // Key example: SLSliderEffects.Fade gives "SLSliderEffects_Fade".
             string key = string.Format("{0}_{1}", item.GetType().Name, item.ToString());
 
             try
             {
-                result = SLStrings.ResourceManager.GetString(key);
+                result = SLStrings.ResourceManager.GetString(key) ?? result;
             }
             catch { }
             return result;
