@@ -297,12 +297,12 @@ namespace Dorririo.SharePoint.ImageSliderUP.Controls
                     location.AppendLine("var ctrNavHeight = controlNav.height() + 10;");
                     location.AppendLine("controlNav.css('bottom', -ctrNavHeight + 'px');");
                     location.AppendLine("controlNav.css('right', '0px');");
-                    location.AppendLine("wrapper.css('padding-top', controlNav.height() + 'px');");
+                    location.AppendLine("wrapper.css('padding-bottom', controlNav.height() + 10 + 'px');");
                     break;
                 case SLLocation.BottomLeftOutside:
                     location.AppendLine("var ctrNavHeight = controlNav.height() + 10;");
                     location.AppendLine("controlNav.css('bottom', -ctrNavHeight + 'px');");
-                    location.AppendLine("wrapper.css('padding-top', controlNav.height() + 'px');");
+                    location.AppendLine("wrapper.css('padding-bottom', controlNav.height() + 10 + 'px');");
                     break;
                 case SLLocation.BottomCenterOutside:
                     location.AppendLine("var ctrNavHeight = controlNav.height() + 10;");
