@@ -170,9 +170,9 @@ namespace Dorririo.SharePoint.ImageSliderUP.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Use the custom URL that is specified in &quot;Image Url&quot; field.
         /// </summary>
-        internal static string ImageCustomUrlTemaplate {
+        internal static string ImageCustomUrlTemplate {
             get {
-                return ResourceManager.GetString("ImageCustomUrlTemaplate", resourceCulture);
+                return ResourceManager.GetString("ImageCustomUrlTemplate", resourceCulture);
             }
         }
         

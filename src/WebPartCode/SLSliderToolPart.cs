@@ -16,7 +16,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
         internal const string listUrlHiddenFieldName = "ListUrlFieldName";
         SLSliderSettings settings;
         protected TextBox tbListUrl;
-        protected DropDownList rbIncludeRule;
+        protected DropDownList ddlIncludeRule;
         protected TextBox tbWidth;
         protected TextBox tbHeight;
         protected DropDownList ddlEffect;
@@ -32,7 +32,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
         protected CheckBox cbLinkImageToItem;
         protected RadioButton rbUseImageItemUrl;
         protected RadioButton rbUseImageCustomUrl;
-        protected TextBox tbImageCustomUrlTemaplate;
+        protected TextBox tbImageCustomUrlTemplate;
         protected CheckBox cbPauseOnHover;
         protected CheckBox cbForceManualTransitions;
         protected CheckBox cbShowCaption;
@@ -50,7 +50,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
         protected DropDownList ddlResizeDirection;
         protected TextBox tbBackgroundColor;
 
-        ListItem[] transparencyOptions = new ListItem[]
+        ListItem[] opacityOptions = new ListItem[]
             { 
                 new ListItem("0%", "0"),
                 new ListItem("10%", "0.1"),
@@ -105,9 +105,9 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             tbListUrl = new TextBox();
             CreatePropPanel(table, tbListUrl, SLStrings.SettingsListUrlLabel, true, false);
 
-            rbIncludeRule = new DropDownList();
-            FillDropDownListWithEnumValues(settings.IncludeRule, rbIncludeRule);
-            CreatePropPanel(table, rbIncludeRule, SLStrings.SettingsIncludeRuleLabel, true, true);
+            ddlIncludeRule = new DropDownList();
+            FillDropDownListWithEnumValues(settings.IncludeRule, ddlIncludeRule);
+            CreatePropPanel(table, ddlIncludeRule, SLStrings.SettingsIncludeRuleLabel, true, true);
             // Writes the UniqueID of the list URL box into a hidden field named by
             // listUrlHiddenFieldName, so that other code can find the posted list URL by that
             // fixed name. The UniqueID is read here, after the box has been placed in the control
@@ -122,7 +122,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             CreatePropPanel(table, tbCaptionTemplate, SLStrings.SettingsCaptionTemplateLabel, true, false);
 
             ddlCaptionOpacity = new DropDownList();
-            ddlCaptionOpacity.Items.AddRange(transparencyOptions);
+            ddlCaptionOpacity.Items.AddRange(opacityOptions);
             CreatePropPanel(table, ddlCaptionOpacity, SLStrings.SettingsCaptionOpacityLabel, true, false);
 
             tbCaptionFontColor = new TextBox();
@@ -173,8 +173,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             rbUseImageCustomUrl = new RadioButton() { ID = "DorririoUseImageCustomUrl", Text = SLStrings.UseImageCustomUrl, GroupName = "ImageItemUrlSource" };
             CreatePropPanel(table, rbUseImageCustomUrl, "", false, false);
 
-            tbImageCustomUrlTemaplate = new TextBox() { TextMode = TextBoxMode.MultiLine, Rows = 10, Width = templateInputWidth };
-            CreatePropPanel(table, tbImageCustomUrlTemaplate, SLStrings.ImageCustomUrlTemaplate, true, true);
+            tbImageCustomUrlTemplate = new TextBox() { TextMode = TextBoxMode.MultiLine, Rows = 10, Width = templateInputWidth };
+            CreatePropPanel(table, tbImageCustomUrlTemplate, SLStrings.ImageCustomUrlTemplate, true, true);
 
             cbPauseOnHover = new CheckBox() { Text = SLStrings.SettingsPauseOnHoverLabel };
             CreatePropPanel(table, cbPauseOnHover, "", false, false);
@@ -233,7 +233,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             tbControlLinksCssClass.Text = settings.ControlButtonsLinkClassName;
 
             cbShowCaption.Checked = settings.ShowCaption;
-            // SelectedValue must match one of the transparencyOptions values ("0" to "0.9"), so
+            // SelectedValue must match one of the opacityOptions values ("0" to "0.9"), so
             // the opacity is written with '.' and without trailing zeros: 0.50 gives "0.5". A
             // stored opacity outside that set makes the assignment throw.
             ddlCaptionOpacity.SelectedValue = String.Format(CultureInfo.InvariantCulture, "{0:G29}", settings.CaptionOpacity);
@@ -242,7 +242,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             cbLinkImageToItem.Checked = settings.LinkImageToItem;
             rbUseImageItemUrl.Checked = settings.ImageUrlSource ==  SLImageUrlSource.ImageItem;
             rbUseImageCustomUrl.Checked = settings.ImageUrlSource == SLImageUrlSource.ImageCustomUrl;
-            tbImageCustomUrlTemaplate.Text = settings.ImageCustomUrlTemplate;
+            tbImageCustomUrlTemplate.Text = settings.ImageCustomUrlTemplate;
             cbPauseOnHover.Checked = settings.PauseOnMouseHover;
             cbForceManualTransitions.Checked = settings.ForceManualTransitions;
 
@@ -271,51 +271,50 @@ namespace Dorririo.SharePoint.ImageSliderUP.WebPartCode
             int animationSpeed = Int32.Parse(tbAnimSpeed.Text);
             int pauseTime = Int32.Parse(tbPauseTime.Text);
 
-            // No copy is made: newSettings is the same object that was passed to the constructor,
-            // so every assignment below changes the caller's settings directly.
-            SLSliderSettings newSettings = settings;
-            newSettings.PicturesListUrl = tbListUrl.Text;
-            newSettings.IncludeRule = (SLIncludeRule)Enum.Parse(typeof(SLIncludeRule), rbIncludeRule.SelectedValue);
-            newSettings.CaptionTemplate = tbCaptionTemplate.Text;
+            // Every assignment below changes the settings object that was passed to the
+            // constructor, the caller's own.
+            settings.PicturesListUrl = tbListUrl.Text;
+            settings.IncludeRule = (SLIncludeRule)Enum.Parse(typeof(SLIncludeRule), ddlIncludeRule.SelectedValue);
+            settings.CaptionTemplate = tbCaptionTemplate.Text;
             
-            newSettings.Width = width;
-            newSettings.Height = height;
-            newSettings.Effect = (SLSliderEffects)Enum.Parse(typeof(SLSliderEffects), ddlEffect.SelectedValue);
-            newSettings.AnimationSpeed = animationSpeed;
-            newSettings.PauseTime = pauseTime;
-            newSettings.ShowNavButtons = cbShowNextPrev.Checked;
-            newSettings.ShowNavOnHover = cbShowNavigationOnHover.Checked;
-            newSettings.EnableKeyboardNav = cbEnableKeyboardNavigation.Checked;
-            newSettings.ShowControlButtons = cbShowControlButtons.Checked;
+            settings.Width = width;
+            settings.Height = height;
+            settings.Effect = (SLSliderEffects)Enum.Parse(typeof(SLSliderEffects), ddlEffect.SelectedValue);
+            settings.AnimationSpeed = animationSpeed;
+            settings.PauseTime = pauseTime;
+            settings.ShowNavButtons = cbShowNextPrev.Checked;
+            settings.ShowNavOnHover = cbShowNavigationOnHover.Checked;
+            settings.EnableKeyboardNav = cbEnableKeyboardNavigation.Checked;
+            settings.ShowControlButtons = cbShowControlButtons.Checked;
 
-            newSettings.ControlButtonsAsLink = cbControlButtonsAsLink.Checked;
-            newSettings.ControlButtonsLinkClassName = tbControlLinksCssClass.Text;
+            settings.ControlButtonsAsLink = cbControlButtonsAsLink.Checked;
+            settings.ControlButtonsLinkClassName = tbControlLinksCssClass.Text;
 
-            newSettings.ControlButtonLocation = (SLLocation)Enum.Parse(typeof(SLLocation), ddlControlButtonsLocation.SelectedValue);
-            newSettings.ShowCaption = cbShowCaption.Checked;
+            settings.ControlButtonLocation = (SLLocation)Enum.Parse(typeof(SLLocation), ddlControlButtonsLocation.SelectedValue);
+            settings.ShowCaption = cbShowCaption.Checked;
             // The option values use '.' as the decimal separator, whatever the current culture.
-            newSettings.CaptionOpacity = Convert.ToDecimal(ddlCaptionOpacity.SelectedValue, CultureInfo.InvariantCulture);
-            newSettings.CaptionFontColor =tbCaptionFontColor.Text;
-            newSettings.LinkImageToItem = cbLinkImageToItem.Checked;
+            settings.CaptionOpacity = Convert.ToDecimal(ddlCaptionOpacity.SelectedValue, CultureInfo.InvariantCulture);
+            settings.CaptionFontColor =tbCaptionFontColor.Text;
+            settings.LinkImageToItem = cbLinkImageToItem.Checked;
             // If neither radio button is checked, ImageCustomUrl is chosen.
-            newSettings.ImageUrlSource =  rbUseImageItemUrl.Checked ? SLImageUrlSource.ImageItem : SLImageUrlSource.ImageCustomUrl;
-            newSettings.ImageCustomUrlTemplate = tbImageCustomUrlTemaplate.Text;
-            newSettings.PauseOnMouseHover = cbPauseOnHover.Checked;
-            newSettings.ForceManualTransitions = cbForceManualTransitions.Checked;
-            newSettings.ResizeImages = cbResizeImages.Checked;
+            settings.ImageUrlSource =  rbUseImageItemUrl.Checked ? SLImageUrlSource.ImageItem : SLImageUrlSource.ImageCustomUrl;
+            settings.ImageCustomUrlTemplate = tbImageCustomUrlTemplate.Text;
+            settings.PauseOnMouseHover = cbPauseOnHover.Checked;
+            settings.ForceManualTransitions = cbForceManualTransitions.Checked;
+            settings.ResizeImages = cbResizeImages.Checked;
             
             // The resize size is always copied from the slider's own width and height, so it has
             // no separate input.
-            newSettings.ImageParameters.height = newSettings.Height;
-            newSettings.ImageParameters.widht = newSettings.Width;
-            newSettings.BackgroundColor = tbBackgroundColor.Text;
+            settings.ImageParameters.height = settings.Height;
+            settings.ImageParameters.widht = settings.Width;
+            settings.BackgroundColor = tbBackgroundColor.Text;
             
-            newSettings.ImageParameters.horizontalAlign = (Handler.SLImageParameters.SLHorizontalAlign)Enum.Parse(typeof(Handler.SLImageParameters.SLHorizontalAlign), ddlHorizontalAlign.SelectedValue);
-            newSettings.ImageParameters.verticalAlign = (Handler.SLImageParameters.SLVerticalAlign)Enum.Parse(typeof(Handler.SLImageParameters.SLVerticalAlign), ddlVerticalAlign.SelectedValue);
-            newSettings.ImageParameters.imageFormat = (Handler.SLImageParameters.SLImageFormat)Enum.Parse(typeof(Handler.SLImageParameters.SLImageFormat), ddlImageFormat.SelectedValue);
-            newSettings.ImageParameters.resizeDirection = (Handler.SLImageParameters.SLResizeDirection)Enum.Parse(typeof(Handler.SLImageParameters.SLResizeDirection), ddlResizeDirection.SelectedValue);
-            newSettings.ImageParameters.resizeMode = (Handler.SLImageParameters.SLResizeMode)Enum.Parse(typeof(Handler.SLImageParameters.SLResizeMode), ddlResizeMode.SelectedValue);
-            newSettings.ThemeName = tbThemeName.Text;
+            settings.ImageParameters.horizontalAlign = (Handler.SLImageParameters.SLHorizontalAlign)Enum.Parse(typeof(Handler.SLImageParameters.SLHorizontalAlign), ddlHorizontalAlign.SelectedValue);
+            settings.ImageParameters.verticalAlign = (Handler.SLImageParameters.SLVerticalAlign)Enum.Parse(typeof(Handler.SLImageParameters.SLVerticalAlign), ddlVerticalAlign.SelectedValue);
+            settings.ImageParameters.imageFormat = (Handler.SLImageParameters.SLImageFormat)Enum.Parse(typeof(Handler.SLImageParameters.SLImageFormat), ddlImageFormat.SelectedValue);
+            settings.ImageParameters.resizeDirection = (Handler.SLImageParameters.SLResizeDirection)Enum.Parse(typeof(Handler.SLImageParameters.SLResizeDirection), ddlResizeDirection.SelectedValue);
+            settings.ImageParameters.resizeMode = (Handler.SLImageParameters.SLResizeMode)Enum.Parse(typeof(Handler.SLImageParameters.SLResizeMode), ddlResizeMode.SelectedValue);
+            settings.ThemeName = tbThemeName.Text;
         }
 
         public void ValidateSettings()
