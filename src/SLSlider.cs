@@ -144,7 +144,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
                     if (string.IsNullOrEmpty(SliderSettings.PicturesListUrl))
                     {
                         // If no list is set then we show the configuration message
-                        string controlConfigHTML = Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.ConfigMessage.Replace("%controlId%", ID);
+                        string controlConfigHTML = SLStrings.ConfigMessage.Replace("%controlId%", ID);
                         Controls.Add(new LiteralControl(controlConfigHTML));
                     }
                     else
@@ -175,7 +175,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
                     // As in CreateChildControls, no list URL shows the configuration message.
                     if (string.IsNullOrEmpty(SliderSettings.PicturesListUrl))
                     {
-                        Controls.Add(new LiteralControl(Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.ConfigMessage.Replace("%controlId%", ID)));
+                        Controls.Add(new LiteralControl(SLStrings.ConfigMessage.Replace("%controlId%", ID)));
                     }
                     else
                     {
@@ -234,7 +234,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
         {
             error = true;
             // The message is HTML-encoded here as in the other overload.
-            writer.Write(String.Format("{0}", HttpUtility.HtmlEncode(ex.Message)));
+            writer.Write(HttpUtility.HtmlEncode(ex.Message));
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
         {
             // The message is written as raw HTML, so callers pass markup-safe text.
             Controls.Add(new LiteralControl(String.Format("<font style=\"color: red;\">{0}</font>", message)));
-            string controlConfigHTML = Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.ConfigMessage.Replace("%controlId%", ID);
+            string controlConfigHTML = SLStrings.ConfigMessage.Replace("%controlId%", ID);
             Controls.Add(new LiteralControl(controlConfigHTML));
         }
 
@@ -263,7 +263,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
                 UseDefaultStyles = true;
 
                 Controls.Clear();
-                string expired = Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.TrialExpiredText.Replace("%wfecount%", (-wfeDelta).ToString());
+                string expired = SLStrings.TrialExpiredText.Replace("%wfecount%", (-wfeDelta).ToString());
                 Controls.Add(new LiteralControl(expired));
 
                 return;
@@ -325,7 +325,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
                 SPContext.Current.Web.DoesUserHavePermissions(SPBasePermissions.AddDelPrivateWebParts) ||
                 SPContext.Current.Web.DoesUserHavePermissions(SPBasePermissions.EditListItems))
             {
-                WebPartMenu.MenuItems.Add(Dorririo.SharePoint.ImageSliderUP.Utilities.AboutMenuItem);
+                WebPartMenu.MenuItems.Add(Utilities.AboutMenuItem);
             }
         }
 

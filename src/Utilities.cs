@@ -150,13 +150,13 @@ namespace Dorririo.SharePoint.ImageSliderUP
                     {
                         // The message text is put in a query string, so it is URL-encoded; the
                         // taller dialog makes room for the longer expiry text.
-                        string textExpired = Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.TrialExpiredText.Replace("%wfecount%", (-wfeDelta).ToString());
+                        string textExpired = SLStrings.TrialExpiredText.Replace("%wfecount%", (-wfeDelta).ToString());
                         query = string.Format("&t={0}", HttpUtility.UrlEncode(textExpired));
                         height = 240;
                     }
                     else
                     {
-                        string textDays = Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.TrialDaysLeftText.Replace("%wfecount%", days.ToString());
+                        string textDays = SLStrings.TrialDaysLeftText.Replace("%wfecount%", days.ToString());
                         query = string.Format("&t={0}", HttpUtility.UrlEncode(textDays));
                         height = 195;
                     }
@@ -167,7 +167,7 @@ namespace Dorririo.SharePoint.ImageSliderUP
                 // Only major.minor.build goes into the URL.
                 string version = string.Format("{0}.{1}.{2}", info.FileMajorPart, info.FileMinorPart, info.FileBuildPart);
                 string aboutPageUrlWithVersion = string.Format(aboutPageUrl, version, query, height);
-                return new MenuItem(Dorririo.SharePoint.ImageSliderUP.Resources.SLStrings.AboutMenuItem, aboutPageUrlWithVersion)
+                return new MenuItem(SLStrings.AboutMenuItem, aboutPageUrlWithVersion)
                 {
                     BeginSection = true
                 };

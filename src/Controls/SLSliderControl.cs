@@ -105,7 +105,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Controls
         /// <param name="writer">The writer.</param>
         private void HandleException(Exception ex, HtmlTextWriter writer)
         {
-            writer.Write(string.Format("{0}", HttpUtility.HtmlEncode(ex.Message)));
+            writer.Write(HttpUtility.HtmlEncode(ex.Message));
         }
 
         private SLMacrosProcessor macrosProcessor;
@@ -333,15 +333,15 @@ namespace Dorririo.SharePoint.ImageSliderUP.Controls
             {
                 itemsQuery.ViewAttributes = "Scope=\"Recursive\"";
             }
-            itemsQuery.Query = string.Format(@"<OrderBy><FieldRef Name='Created' Ascending='ASC'></FieldRef></OrderBy>");
+            itemsQuery.Query = @"<OrderBy><FieldRef Name='Created' Ascending='ASC'></FieldRef></OrderBy>";
             return list.GetItems(itemsQuery);
         }
 
         private string GetRootFolderString()
         {
             Uri picturesUri = new Uri(settings.PicturesListUrl);
-            NameValueCollection params1 = HttpUtility.ParseQueryString(picturesUri.Query);
-            string rootFolder = params1.Get("RootFolder");
+            NameValueCollection queryParams = HttpUtility.ParseQueryString(picturesUri.Query);
+            string rootFolder = queryParams.Get("RootFolder");
             if (string.IsNullOrEmpty(rootFolder))
             {
                 return string.Empty;
