@@ -104,8 +104,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
             }
             else
             {
-                string conv;
-                switch (conv = macro.conv)
+                switch (macro.conv)
                 {
                     case "url":
                         replacement = urlValue.Url;
@@ -137,8 +136,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
             }
             else
             {
-                string conv = macro.conv;
-                replacement = GetUserString(fieldRawValue, userValue, conv);
+                replacement = GetUserString(fieldRawValue, userValue, macro.conv);
             }
 
             return replacement;
@@ -162,9 +160,9 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
                     }
                     break;
                 case "name":
-                    if (userValue.User != null && !string.IsNullOrEmpty((userValue.User).Name))
+                    if (userValue.User != null && !string.IsNullOrEmpty(userValue.User.Name))
                     {
-                        replacement = (userValue.User).Name;
+                        replacement = userValue.User.Name;
                     }
                     break;
                 case "email":
@@ -182,7 +180,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
                 case "fullemail":
                     if (userValue.User != null)
                     {
-                        replacement = string.Format("{0} [{1}]", (userValue.User).Name, userValue.User.Email);
+                        replacement = string.Format("{0} [{1}]", userValue.User.Name, userValue.User.Email);
                     }
                     break;
                 default:
@@ -207,8 +205,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.MacrosProcessing
             }
             else
             {
-                string conv;
-                switch (conv = macro.conv)
+                switch (macro.conv)
                 {
                     case "id":
                         replacement = lookupValue.LookupId.ToString();
