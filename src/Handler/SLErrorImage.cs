@@ -8,12 +8,12 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
         {
             Font font = SystemFonts.DefaultFont;
 
-            Bitmap size = new Bitmap(1, 1);
-            Graphics dummyGraph = Graphics.FromImage(size);
+            Bitmap dummyImage = new Bitmap(1, 1);
+            Graphics dummyGraph = Graphics.FromImage(dummyImage);
 
             SizeF strSize = dummyGraph.MeasureString(message, font, 350);
             dummyGraph.Dispose();
-            size.Dispose();
+            dummyImage.Dispose();
 
             Bitmap image = new Bitmap((int)strSize.Width + 2, (int)strSize.Height + 2);
 
@@ -21,7 +21,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
             SolidBrush bk = new SolidBrush(Color.White);
             SolidBrush tx = new SolidBrush(Color.Black);
             g.FillRectangle(bk, 0, 0, strSize.Width + 2, strSize.Height + 2);
-            g.DrawString(message, SystemFonts.DefaultFont, tx, RectangleF.FromLTRB(0, 0, strSize.Width, strSize.Height));
+            g.DrawString(message, font, tx, RectangleF.FromLTRB(0, 0, strSize.Width, strSize.Height));
             g.Dispose();
             bk.Dispose();
             tx.Dispose();

@@ -72,7 +72,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
                             throw new ApplicationException("Unexpected resize mode");
                     }
 
-                    FinalizeResponce(context, pars, image);
+                    FinalizeResponse(context, pars, image);
                 }
             }
             catch (Exception ex)
@@ -85,8 +85,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
         {
             Size sz = src.Size;
 
-            float srcRate = (float)sz.Height / (float)sz.Width;
-            float dstRate = (float)imageSize.Height / (float)imageSize.Width;
+            float srcRate = (float)sz.Height / sz.Width;
+            float dstRate = (float)imageSize.Height / imageSize.Width;
             if (srcRate > dstRate)
             {
                 switch (pars.resizeDirection)
@@ -232,7 +232,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
         }
 
 
-        private void FinalizeResponce(HttpContext context, SLImageParameters pars, Bitmap image)
+        private void FinalizeResponse(HttpContext context, SLImageParameters pars, Bitmap image)
         {
             ImageFormat format = null;
             switch (pars.imageFormat)
@@ -262,7 +262,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
         {
             if ((context != null) && (context.Cache != null))
             {
-                System.Web.Caching.Cache cache = context.Cache;
+                Cache cache = context.Cache;
                 cache.Add(context.Request.RawUrl, image, null, DateTime.Now.AddMinutes(10), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
             }
         }
@@ -339,7 +339,7 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
 
             if ((context != null) && (context.Cache != null))
             {
-                System.Web.Caching.Cache cache = context.Cache;
+                Cache cache = context.Cache;
                 image = cache.Get(context.Request.RawUrl) as Stream;
             }
 

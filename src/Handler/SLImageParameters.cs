@@ -55,8 +55,8 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
 
         public static string CreateRequestUrl(SLImageParameters pars)
         {
-            string BaseUrl = "/_layouts/dorririo/imagesliderup/image.ashx";
-            string Url = BaseUrl +
+            string baseUrl = "/_layouts/dorririo/imagesliderup/image.ashx";
+            string url = baseUrl +
                 "?src=" + HttpUtility.UrlEncode(pars.imagePath) +
                 "&w=" + pars.widht.ToString() +
                 "&h=" + pars.height.ToString() +
@@ -68,9 +68,9 @@ namespace Dorririo.SharePoint.ImageSliderUP.Handler
                 "&bc=" + pars.backgroundColor.ToXmlString();
             if (IsDebug())
             {
-                Url = Url + "&debug=true";
+                url = url + "&debug=true";
             }
-            return Url;
+            return url;
         }
 
         public static SLImageParameters ExtractSettings(HttpContext context)
