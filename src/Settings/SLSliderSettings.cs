@@ -360,11 +360,11 @@ namespace Dorririo.SharePoint.ImageSliderUP.Settings
         {
             SLSliderSettings settings = new SLSliderSettings();
             XmlSerializer serializer = new XmlSerializer(typeof(SLSliderSettings));
-            StringReader writer = new StringReader(xml);
-            XmlTextReader xmlWriter = new XmlTextReader(writer);
-            xmlWriter.DtdProcessing = DtdProcessing.Prohibit;
-            xmlWriter.XmlResolver = null;
-            settings = (SLSliderSettings)serializer.Deserialize(xmlWriter);
+            StringReader reader = new StringReader(xml);
+            XmlTextReader xmlReader = new XmlTextReader(reader);
+            xmlReader.DtdProcessing = DtdProcessing.Prohibit;
+            xmlReader.XmlResolver = null;
+            settings = (SLSliderSettings)serializer.Deserialize(xmlReader);
             return settings;
         }
     }
